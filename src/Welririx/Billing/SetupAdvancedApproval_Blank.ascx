@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="AdvancedApprovalSetupApplet.SetupAdvancedApproval_Blank" %>
+<div class="blank"></div>
