@@ -135,6 +135,14 @@ namespace Welririx.UI.Web.Controls
     /// <summary>Calls a public method of an applet that returns Result, fitting the arguments.</summary>
     internal static class Rules
     {
+        /// <summary>A rule gets the rule parameter when it takes one (params object[] or a string).</summary>
+        public static Result Rule(object target, string name, string parameter)
+        {
+            bool takesParameter = target.GetType().GetMethods().Any(m => m.Name == name && m.GetParameters().Length == 1
+                && (m.GetParameters()[0].ParameterType == typeof(object[]) || m.GetParameters()[0].ParameterType == typeof(string)));
+            return Invoke(target, name, takesParameter ? new object[] { parameter } : new object[0]);
+        }
+
         public static Result Invoke(object target, string name, object[] args)
         {
             foreach (MethodInfo method in target.GetType().GetMethods().Where(m => m.Name == name && m.ReturnType == typeof(Result)).OrderBy(m => m.GetParameters().Length))
@@ -293,20 +301,24 @@ namespace Welririx.UI.Web.Controls
             return Page.Errors.Count == 0;
         }
 
+        private Frame OwnView
+        {
+            get { return Desk.Frames.FirstOrDefault(f => f.ContextId == Context.Id && !f.Modal); }
+        }
+
         /// <summary>Sets the applet's own (non-modal) view.</summary>
         public Result SetViewPage(string url)
         {
-            Frame frame = Desk.Frames.FirstOrDefault(f => f.ContextId == Context.Id && !f.Modal);
-            if (frame == null)
+            if (OwnView == null)
                 Desk.Push(Context.Id, url, null, false);
             else
-                frame.Url = url;
+                OwnView.Url = url;
             return Result.Success;
         }
 
         public Result SetViewTabTitle(string title)
         {
-            Desk.TopOf(Context.Id).Title = title;
+            OwnView.Title = title;
             return Result.Success;
         }
 

@@ -93,7 +93,7 @@ namespace Welririx.UI.Web.Controls
             else if (rule == "__close")
                 Close();
             else
-                Call(() => Rules.Invoke(Applet, rule, parameter == null ? new object[0] : new object[] { parameter }));
+                Call(() => Rules.Rule(Applet, rule, parameter));
         }
 
         /// <summary>The close box of a modal view: a child applet closes without calling back.</summary>

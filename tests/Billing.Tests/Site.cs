@@ -79,6 +79,19 @@ namespace Billing.Tests
             return Regex.Matches(Html, "class=\"node[^\"]*\"[^>]*>([^<]*)<").Cast<Match>().Select(m => WebUtility.HtmlDecode(m.Groups[1].Value)).ToArray();
         }
 
+        /// <summary>The input or list of that name as rendered, or null.</summary>
+        public string Control(string name)
+        {
+            Match match = Regex.Match(Html, "<(input|select) type=\"text\" name=\"" + Regex.Escape(name) + "\"[^>]*>|<select name=\"" + Regex.Escape(name) + "\".*?</select>");
+            return match.Success ? WebUtility.HtmlDecode(match.Value) : null;
+        }
+
+        /// <summary>The text of a box as rendered.</summary>
+        public string Value(string name)
+        {
+            return Regex.Match(Control(name) ?? "", "value=\"([^\"]*)\"").Groups[1].Value;
+        }
+
         public void Dispose()
         {
             host.Kill();

@@ -1,0 +1,11 @@
+<%@ Control Language="C#" %>
+<table>
+<tr><td>Scheme name</td><td><w:EditBox ID="ebSchemeName" runat="server" DataField="ApprovalScheme.SchemeName" Enabled="false" /></td></tr>
+<tr><td>Priority</td><td><w:EditBox ID="ebOrder" runat="server" DataField="ApprovalScheme.PriorityOrder" Enabled="false" /></td></tr>
+<tr><td>Approval style</td><td><w:EditBox ID="ddApprovalStyle" runat="server" DataField="ApprovalScheme.ApprovalStyle" Enabled="false" /></td></tr>
+<tr><td>Initial level formula</td><td><w:EditBox ID="ebInitialApprovalLevelFormula" runat="server" DataField="ApprovalScheme.InitialLevelFormula.HandlerDisplayName" Enabled="false" /></td></tr>
+<tr><td>Early rejection formula</td><td><w:EditBox ID="ebEarlyRejectionFormula" runat="server" DataField="ApprovalScheme.EarlyRejectionFormula.HandlerDisplayName" Enabled="false" /></td></tr>
+<tr><td>Early final approval formula</td><td><w:EditBox ID="ebEarlyFinalApprovalFormula" runat="server" DataField="ApprovalScheme.EarlyFinalApprovalFormula.HandlerDisplayName" Enabled="false" /></td></tr>
+<tr><td>Post final approval formula</td><td><w:EditBox ID="ebPostFinalApprovalFormula" runat="server" DataField="ApprovalScheme.PostFinalApprovalFormula.HandlerDisplayName" Enabled="false" /></td></tr>
+<tr><td>Post rejection formula</td><td><w:EditBox ID="ebPostRejectionFormula" runat="server" DataField="ApprovalScheme.PostRejectionFormula.HandlerDisplayName" Enabled="false" /></td></tr>
+</table>
