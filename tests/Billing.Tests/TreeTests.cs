@@ -5,12 +5,13 @@ namespace Billing.Tests
 {
     public class PurchasingSite : Site
     {
-        /// <summary>A group with a formula and two schemes, the first by priority with two levels.</summary>
+        /// <summary>A group and a scheme with a formula; two schemes, the first by priority with two levels.</summary>
         protected override void Seed(DataSet data)
         {
             data.Tables["EventHandler"].Rows.Add(2, 2, "PickByAmount");
             data.Tables["ApprovalGroup"].Rows.Add(2, "Purchasing", 2);
-            data.Tables["ApprovalScheme"].Rows.Add(2, "Large", 2, "Bypass", 2, 1, 1, 1, 1, 1);
+            data.Tables["EventHandler"].Rows.Add(3, 3, "FirstLevel");
+            data.Tables["ApprovalScheme"].Rows.Add(2, "Large", 2, "Bypass", 2, 3, 1, 1, 1, 1);
             data.Tables["ApprovalScheme"].Rows.Add(3, "Small", 1, "FullySequential", 2, 1, 1, 1, 1, 1);
             data.Tables["ApprovalLevel"].Rows.Add(2, "Clerk", 3, 100m, 0m, "NextLevel", "PreviousLevel", 1, 1, 1, 1);
             data.Tables["ApprovalLevel"].Rows.Add(3, "Manager", 3, 5000m, 0m, "NextLevel", "PreviousLevel", 1, 1, 1, 1);
