@@ -54,7 +54,7 @@ namespace Welririx.Search
         }
 
         /// <summary>Closes the popup with the result grid's state, selection included.</summary>
-        public Result Select()
+        public virtual Result Select()
         {
             return CloseModalView(GetControlValue(ResultGrid.Name));
         }

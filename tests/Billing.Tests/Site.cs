@@ -92,6 +92,12 @@ namespace Billing.Tests
             return Regex.Match(Control(name) ?? "", "value=\"([^\"]*)\"").Groups[1].Value;
         }
 
+        /// <summary>The key of the grid row that shows the text.</summary>
+        public string RowKey(string grid, string text)
+        {
+            return Regex.Match(Html, "name=\"" + grid + "\" value=\"(\\w+)\"[^>]*/></td><td>" + Regex.Escape(text) + "</td>").Groups[1].Value;
+        }
+
         public void Dispose()
         {
             host.Kill();

@@ -1613,7 +1613,7 @@ namespace Welririx.Billing
 					result += base.Page.AddCommand(new CmdSetValidationMsg(base.GetDecoratedName("ebOrder"), LoadLocalString("DUPLICATESchemeOrderValue")));
 					break;
 				case ResultCodesApplet.DUPLICATELevel:
-					result += base.Page.AddCommand(new CmdSetValidationMsg(base.GetDecoratedName("ebLevelName"), LoadLocalString("DUPLICATELevelCode")));
+					result += base.Page.AddCommand(new CmdSetValidationMsg(base.GetDecoratedName("ebApprovalLevelName"), LoadLocalString("DUPLICATELevelCode")));
 					break;
 				case 2018:
 					result += base.OpenMessageBox(LoadLocalString("RECORDChanged"));

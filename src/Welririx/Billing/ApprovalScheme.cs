@@ -7,13 +7,13 @@ using Welririx.Core.Business;
 namespace Welririx.Billing
 {
     /// <summary>
-    /// FullySequential schemes pass every level in turn; Bypass schemes let a level whose bypass
-    /// amount is reached be skipped.
+    /// Bypass schemes let a level whose bypass amount is reached be skipped; FullySequential
+    /// schemes pass every level in turn and keep no bypass amount.
     /// </summary>
     public enum ApprovalStyle
     {
-        FullySequential,
-        Bypass
+        Bypass,
+        FullySequential
     }
 
     /// <summary>
