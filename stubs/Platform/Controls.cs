@@ -245,12 +245,17 @@ namespace Welririx.UI.Web.Controls
 
         internal override bool HasValue { get { return true; } }
 
+        /// <summary>A deleted row leaves the grid at once, as on the client; the rule may bind it again.</summary>
         internal override object ReadValue(string posted)
         {
             if (posted != null)
                 Model.Selected = posted;
             bool deleting = Host.SourceId == Name && Host.Request.Form["__RULE"] == DeleteRule;
-            return new GridState(Model, Model.Selected, deleting ? Host.Request.Form["__PARAM"] : null);
+            GridState state = new GridState(Model, Model.Selected, deleting ? Host.Request.Form["__PARAM"] : null);
+            if (deleting)
+                foreach (DataRow row in Model.Data.Rows.Cast<DataRow>().Where(r => Converter.CastToString(r[Model.KeyColumn]) == Host.Request.Form["__PARAM"]).ToList())
+                    Model.Data.Rows.Remove(row);
+            return state;
         }
 
         protected override void Render(HtmlTextWriter writer)

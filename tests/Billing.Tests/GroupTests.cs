@@ -59,7 +59,7 @@ namespace Billing.Tests
             site.Post("OnSaveRecord", "btnApprovalGroupTypeSave", "", "ebGroupName=Purchasing", "ebApprovalSchemeFormula=");
 
             Assert.Contains("ManageApprovalGroup.aspx", site.Url);
-            Assert.Contains("value=\"Purchasing\"/> <span class=\"validation\">An approval group with this name already exists.</span>", site.Html);
+            Assert.Equal("An approval group with this name already exists.", site.Validation("ebGroupName"));
         }
 
         [Fact]

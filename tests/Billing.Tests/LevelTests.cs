@@ -60,15 +60,15 @@ namespace Billing.Tests
         {
             OpenModal("Create Approval Level", LARGE);
             Post("OnSaveRecord", "btnApprovalLevelSave", "", "Lead", "900", "500");
-            Assert.Contains("value=\"500\"/> <span class=\"validation\">The bypass amount must not be below the approve-up-to amount.</span>", site.Html);
+            Assert.Equal("The bypass amount must not be below the approve-up-to amount.", site.Validation("ebBypassAbove"));
 
             OpenModal("Create Approval Level", SMALL);
             Assert.Null(site.Control("ebBypassAbove"));
             Post("OnSaveRecord", "btnApprovalLevelSave", "", "Lead", "100", "");
-            Assert.Contains("value=\"100\"/> <span class=\"validation\">Another level of this scheme already approves up to this amount.</span>", site.Html);
+            Assert.Equal("Another level of this scheme already approves up to this amount.", site.Validation("ebApproveUpTo"));
 
             Post("OnSaveRecord", "btnApprovalLevelSave", "", "Clerk", "200", "");
-            Assert.Contains("value=\"Clerk\"/> <span class=\"validation\">A level with this name already exists in this scheme.</span>", site.Html);
+            Assert.Equal("A level with this name already exists in this scheme.", site.Validation("ebApprovalLevelName"));
 
             Post("OnSelectApprovalLevelApprovalOption", "ddApprovalOptionSpecifier", "", "Lead", "200", "", "Formula");
             Assert.NotNull(site.Control("uccApprovalOption_ebApprovalOptionFormula"));

@@ -41,11 +41,11 @@ namespace Billing.Tests
             site.Open();
             site.Post("OnContextMenuClick", TREE, "Create Approval Scheme", TREE + "=Group_0_2_Setup:0");
             Save("Other", "1");
-            Assert.Contains("<span class=\"validation\">Another scheme of this group already has this priority.</span>", site.Html);
+            Assert.Equal("Another scheme of this group already has this priority.", site.Validation("ebOrder"));
 
             Save("Small", "9");
             Assert.Contains("ManageApprovalScheme.aspx", site.Url);
-            Assert.Contains("value=\"Small\"/> <span class=\"validation\">A scheme with this name already exists in this group.</span>", site.Html);
+            Assert.Equal("A scheme with this name already exists in this group.", site.Validation("ebSchemeName"));
         }
 
         [Fact]

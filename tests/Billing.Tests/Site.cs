@@ -92,6 +92,12 @@ namespace Billing.Tests
             return Regex.Match(Control(name) ?? "", "value=\"([^\"]*)\"").Groups[1].Value;
         }
 
+        /// <summary>The validation message shown beside the box, or "".</summary>
+        public string Validation(string name)
+        {
+            return WebUtility.HtmlDecode(Regex.Match(Html, "name=\"" + Regex.Escape(name) + "\"[^>]*>(?: <a [^>]*>\\.\\.\\.</a>)? <span class=\"validation\">([^<]*)</span>").Groups[1].Value);
+        }
+
         /// <summary>The key of the grid row that shows the text.</summary>
         public string RowKey(string grid, string text)
         {
