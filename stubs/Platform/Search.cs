@@ -53,10 +53,11 @@ namespace Welririx.Search
             return PerformSearch(null, false);
         }
 
-        /// <summary>Closes the popup with the result grid's state, selection included.</summary>
+        /// <summary>Closes the popup with the result grid's state, or with false when no row is chosen.</summary>
         public virtual Result Select()
         {
-            return CloseModalView(GetControlValue(ResultGrid.Name));
+            GridState state = (GridState)GetControlValue(ResultGrid.Name);
+            return state.SelectedRows.Count == 0 ? CloseModalView(false) : CloseModalView(state);
         }
 
         /// <summary>

@@ -64,7 +64,7 @@ namespace Welririx.Billing
             result = base.SetControlValue("SearchEdit_ebApprovalGroupName", approvalGroup);
 
             string approvalScheme = this.GetStateValue(STATEKEY_APPROVALSCHEME) as string;
-            result = base.SetControlValue("SearchEdit_ebApprovalScheme", approvalScheme);
+            result = base.SetControlValue("SearchEdit_ebSchemeName", approvalScheme);
 
             result = base.InitialLoad();
 
@@ -159,11 +159,11 @@ namespace Welririx.Billing
         public Result OpenApprovalSchemePopup()
         {
             // The scheme box is passed to the child popup as the starting search text.
-            string strScheme = this.GetControlValueContaining("ebApprovalSchemeName").ToString();
+            string strScheme = this.GetControlValueContaining("ebSchemeName").ToString();
 
             return base.CallChildApplet("Welririx.Billing.ApprovalSchemePopupApplet",
                 new EventDelegate(SchemePopupClosed),
-                new object[] { true, strScheme});
+                new object[] { NullDefault.StringDefault, strScheme, LoadLocalString("ApprovalScheme") });
         }
 
         /// <summary>
@@ -175,7 +175,7 @@ namespace Welririx.Billing
             Result result = Result.Success;
             if (info != null && info.Length > 0 && !(info[0] is bool))
             {
-                string selectedScheme = info[0].ToString();
+                string selectedScheme = ((GridState)info[0]).SelectedRows[0].Cells["ApprovalScheme.SchemeName"].Value.ToString();
                 try
                 {
                     string schemeName = base.GetDecoratedName(STATEKEY_SCHEMENAME);
