@@ -52,7 +52,7 @@ namespace Welririx.UI.Web.Controls
             foreach (KeyValuePair<string, string> swap in Frame.Swaps.ToList())
             {
                 Index();
-                Load(Find(swap.Key), swap.Value);
+                LoadInto(Find(swap.Key), swap.Value);
             }
             Index();
             bool post = Request.HttpMethod == "POST";
@@ -145,7 +145,7 @@ namespace Welririx.UI.Web.Controls
             return Result.Success;
         }
 
-        private void Load(Control host, string url)
+        private void LoadInto(Control host, string url)
         {
             if (host == null)
                 return;
@@ -167,7 +167,7 @@ namespace Welririx.UI.Web.Controls
             Frame.Swaps.Add(new KeyValuePair<string, string>(key, url));
             if (host == null)
                 return null;
-            Load(host, url);
+            LoadInto(host, url);
             Index();
             foreach (KeyValuePair<string, Control> control in byName.Where(c => c.Key.StartsWith(prefix)))
                 Collect(control.Key, control.Value, false);
