@@ -91,6 +91,10 @@ namespace Billing.Tests
             site.Post("OnFormulaPopup", "ebEarlyRejectionFormula");
             site.Post("OnNavSelect", "button1");
             Assert.Contains("No formula was chosen.", site.Html);
+            site.Post("OnFormulaModeTextChangeAllowBlanks", "ebInitialApprovalLevelFormula", "", "ebInitialApprovalLevelFormula=");
+            site.Post("OnFormulaModeTextChangeAllowBlanks", "ebInitialApprovalLevelFormula", "", "ebInitialApprovalLevelFormula=FirstLevel");
+            site.Post("OnSaveRecord", "btnApprovalSchemeSave", "", "ebOrder=2", "ddApprovalStyle=Bypass", "ebInitialApprovalLevelFormula=FirstLevel");
+            Assert.Equal("FirstLevel", site.Value("uccTypes_ebInitialApprovalLevelFormula"));
 
             OpenLevelModal("Formula");
             const string BOX = "uccApprovalOption_ebApprovalOptionFormula";
