@@ -345,9 +345,15 @@ namespace Welririx.UI.Web.Controls
             Frame parent = Context.ParentId == null ? null : Desk.TopOf(Context.ParentId);
             if (parent != null)
                 parent.Pending.Add(new object[] { Context.ParentId, Context.Callback, values });
+            End();
+            return Result.Success;
+        }
+
+        /// <summary>Ends the applet: its state is cleaned up and it leaves the session.</summary>
+        internal void End()
+        {
             CleanUpStateSettings();
             Desk.Applets.Remove(Context.Id);
-            return Result.Success;
         }
 
         public Result CallChildApplet(string moniker, EventDelegate callback, params object[] args)

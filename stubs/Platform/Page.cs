@@ -102,10 +102,7 @@ namespace Welririx.UI.Web.Controls
             Desk.Frames.Remove(Frame);
             AppletContext context = Desk.Applets[Frame.ContextId];
             if (context.ParentId != null && Desk.TopOf(context.Id) == null)
-            {
-                Applet.CleanUpStateSettings();
-                Desk.Applets.Remove(context.Id);
-            }
+                Applet.End();
         }
 
         internal void RaiseRule(string rule, string source, string node)
