@@ -80,6 +80,14 @@ namespace Billing.Tests
         }
 
         [Fact]
+        public void ThePopupOpenedByMonikerWithOwnerAndEventListsTheEventsFormulas()
+        {
+            site.Open("/?applet=Welririx.Billing.SetupAdvancedApprovalFormulaPopupApplet&arg=Welririx.Billing.ApprovalScheme&arg=InitialLevelFormula");
+            Assert.Contains("<td>FirstLevel</td>", site.Html);
+            Assert.DoesNotContain("Exception", site.Html);
+        }
+
+        [Fact]
         public void ATypedFormulaMustBeAHandlerOfTheEventAndOnlySomeBoxesMayBeBlank()
         {
             site.Open();

@@ -72,8 +72,8 @@ namespace Welririx.Billing
 
             if (result.IsSuccess)
             {
-                // No access IDs are saved on this path, yet InitialLoad casts all three to int.
-                result += InitView(false, owner, evtName, -1, "");
+                // The access IDs are saved as 0, the values OnFormulaPopup passes.
+                result += InitView(false, owner, evtName, -1, "", 0, 0, 0);
             }
 
             return result;
@@ -81,7 +81,7 @@ namespace Welririx.Billing
 
         public Result InitView(string owner, string evtName, string sPopupTitle)
         {
-            return InitView(true, owner, evtName, -1, sPopupTitle);
+            return InitView(true, owner, evtName, -1, sPopupTitle, 0, 0, 0);
         }
 
         /// <summary>
@@ -163,8 +163,8 @@ namespace Welririx.Billing
 
             string owner = (string)GetStateValue(STATEKEY_OWNER);
             string evtName = (string)GetStateValue(STATEKEY_EVENTNAME);
-            // Unboxing casts throw if a key was never saved, so every opening path must store the
-            // ident and all three access values first.
+            // Every opening path stores the ident and all three access values first, so these
+            // unboxing casts hold.
             int selIdent = (int)GetStateValue(STATEKEY_SELECTEDIDENT);
             int nAddAccess = (int)GetStateValue(STATEKEY_ADDACCESS);
             int nUpdAccess = (int)GetStateValue(STATEKEY_UPDACCESS);
