@@ -44,8 +44,7 @@ namespace Welririx.Host
         private readonly MemoryStream output = new MemoryStream();
 
         public ListenerWorkerRequest(HttpListenerContext context)
-            : base(context.Request.Url.AbsolutePath == "/" ? "Open.axd" : context.Request.Url.AbsolutePath.TrimStart('/'),
-                   context.Request.Url.Query.TrimStart('?'), TextWriter.Null)
+            : base(PathOf(context).TrimStart('/'), context.Request.Url.Query.TrimStart('?'), TextWriter.Null)
         {
             this.context = context;
             MemoryStream input = new MemoryStream();
@@ -54,11 +53,12 @@ namespace Welririx.Host
         }
 
         public override string GetHttpVerbName() { return context.Request.HttpMethod; }
-        public override string GetUriPath() { return Path(); }
-        public override string GetFilePath() { return Path(); }
+        public override string GetUriPath() { return PathOf(context); }
+        public override string GetFilePath() { return PathOf(context); }
         public override string GetPathInfo() { return ""; }
         public override string GetRawUrl() { return context.Request.Url.PathAndQuery; }
-        private string Path() { return context.Request.Url.AbsolutePath == "/" ? "/Open.axd" : context.Request.Url.AbsolutePath; }
+        /// <summary>The site's root opens the start applet.</summary>
+        private static string PathOf(HttpListenerContext context) { return context.Request.Url.AbsolutePath == "/" ? "/Open.axd" : context.Request.Url.AbsolutePath; }
         public override string GetKnownRequestHeader(int index) { return context.Request.Headers[GetKnownRequestHeaderName(index)]; }
         public override string GetUnknownRequestHeader(string name) { return context.Request.Headers[name]; }
         public override byte[] GetPreloadedEntityBody() { return body; }
