@@ -2774,16 +2774,16 @@ namespace Welririx.Billing
         private Result SetFormulaKey(string formulaName, int formulaKey)
         {
             Result result                                                       = Result.Success;
-            if (formulaName.Equals("ebApprovalSchemeFormula"))
+            if (formulaName.Contains("ebApprovalSchemeFormula"))
             {
 				IApprovalGroup approvalGroup                                    = (IApprovalGroup)CompList.GetByID(APPROVAL_GROUP);
 				approvalGroup.SchemeFormula.HandlerKey                          = formulaKey;
             }
-            else if (formulaName.Equals("ebInitialApprovalLevelFormula") 
-                     || formulaName.Equals("ebEarlyRejectionFormula")
-                     || formulaName.Equals("ebEarlyFinalApprovalFormula")
-                     || formulaName.Equals("ebPostFinalApprovalFormula")
-                     || formulaName.Equals("ebPostRejectionFormula"))
+            else if (formulaName.Contains("ebInitialApprovalLevelFormula") 
+                     || formulaName.Contains("ebEarlyRejectionFormula")
+                     || formulaName.Contains("ebEarlyFinalApprovalFormula")
+                     || formulaName.Contains("ebPostFinalApprovalFormula")
+                     || formulaName.Contains("ebPostRejectionFormula"))
 			{
 				SetApprovalSchemeFormulaKey(formulaName, formulaKey);
 			}
@@ -2801,23 +2801,23 @@ namespace Welririx.Billing
 			Result result                                                       = Result.Success;
 			IApprovalScheme approvalScheme                                      = (IApprovalScheme)CompList.GetByID(APPROVAL_SCHEME);
 
-			if (control.Equals("ebInitialApprovalLevelFormula"))
+			if (control.Contains("ebInitialApprovalLevelFormula"))
 			{
 				approvalScheme.InitialLevelFormula.HandlerKey                   = formulaKey;
             }
-			else if (control.Equals("ebEarlyRejectionFormula"))
+			else if (control.Contains("ebEarlyRejectionFormula"))
 			{
 				approvalScheme.EarlyRejectionFormula.HandlerKey                 = formulaKey;
 			}
-			else if (control.Equals("ebEarlyFinalApprovalFormula"))
+			else if (control.Contains("ebEarlyFinalApprovalFormula"))
 			{
 				approvalScheme.EarlyFinalApprovalFormula.HandlerKey             = formulaKey;
 			}
-			else if (control.Equals("ebPostFinalApprovalFormula"))
+			else if (control.Contains("ebPostFinalApprovalFormula"))
 			{
 				approvalScheme.PostFinalApprovalFormula.HandlerKey              = formulaKey;
 			}
-			else if (control.Equals("ebPostRejectionFormula"))
+			else if (control.Contains("ebPostRejectionFormula"))
 			{
 				approvalScheme.PostRejectionFormula.HandlerKey                  = formulaKey;
 			}

@@ -64,8 +64,8 @@ namespace Welririx.Billing
         }
 
         /// <summary>
-        /// Applies the scheme filter only when the caller passes no conditions; any passed
-        /// conditions are used as given.
+        /// Adds the scheme filter to the caller's conditions, or to a new collection when none are
+        /// passed.
         /// </summary>
         protected override Result PerformSearch(DBOperativeCollection objwheres, bool substitute)
         {
@@ -80,9 +80,9 @@ namespace Welririx.Billing
             if (objwheres == null)
             {
                 objwheres = new DBOperativeCollection();
-                objwheres.Add(new IDOperativeByCommonID("Billing", "ApprovalLevel.ApprovalScheme",
-                    ComparisonOperator.Equal, sSchemeKey));
             }
+            objwheres.Add(new IDOperativeByCommonID("Billing", "ApprovalLevel.ApprovalScheme",
+                ComparisonOperator.Equal, sSchemeKey));
 
             if (objwheres != null)
             {
