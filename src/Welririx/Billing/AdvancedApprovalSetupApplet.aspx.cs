@@ -2322,7 +2322,7 @@ namespace Welririx.Billing
 							
             IApprovalScheme approvalScheme                                      = base.NewComponent<IApprovalScheme>(CurrentUser);
             result                                                             += approvalScheme.Load(x => x.ApprovalSchemeKey 
-                                                                                                            == approvalLevel.ApprovalScheme.ApprovalSchemeKey);                                   
+                                                                                                            == parentId);                                   
             if (result.IsSuccess)
             {
                 if (approvalScheme.ApprovalStyle == ApprovalStyle.FullySequential)
@@ -2892,7 +2892,8 @@ namespace Welririx.Billing
 							// Role names are compared without regard to case, so a role is listed
 							// at most once per level.
 							if (dtApprovalRoleEmployees.AsEnumerable()
-								.Any(row => String.Compare(row.Field<String>("gcApprovalRoleName").ToUpper(), approvalRoleName.ToUpper()) == 0))
+								.Any(row => !row["gcStatus"].Equals(Converter.CastToString(AdvancedApprovalSetupApplet.ApprovalRoleMode.DELETE))
+									&& String.Compare(row.Field<String>("gcApprovalRoleName").ToUpper(), approvalRoleName.ToUpper()) == 0))
 							{
 								return new Result(0, ResultSeverity.Warning, LoadLocalString("RoleAlreadyExists"));
 							}

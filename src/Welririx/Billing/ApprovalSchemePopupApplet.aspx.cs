@@ -144,7 +144,7 @@ namespace Welririx.Billing
                 }
             }
             
-            result = gridState.AddData(dt);
+            result += gridState.AddData(dt);
 
             return result;
         }
