@@ -863,7 +863,6 @@ namespace Welririx.Billing
                     if (pageAction != null)
                     {
                         string action                      = Converter.CastToString(pageAction).Trim().ToUpper();
-                        string nodeText                    = NullDefault.StringDefault;
 
                         if (action.Equals("UPDATEAPPROVALGROUP") ||
                             action.Equals("ADDAPPROVALGROUP"))
@@ -886,7 +885,6 @@ namespace Welririx.Billing
                                     }
                                     else
                                     {
-                                        string approvalGroupName = approvalGroup.ApprovalGroupName;
                                         result += RefreshTreeAndMaintainSelection(nodeInfo);
                                     }
                                 }
@@ -916,7 +914,6 @@ namespace Welririx.Billing
                                     }
                                     else
                                     {
-                                        string approvalSchemeName = approvalScheme.SchemeName;
                                         result += RefreshTreeAndMaintainSelection(nodeInfo);
                                     }
                                 }
@@ -944,7 +941,6 @@ namespace Welririx.Billing
                                     }
                                     else
                                     {
-                                        string approvalLevelName = approvalLevel.ApprovalLevelName;
                                         result += RefreshTreeAndMaintainSelection(nodeInfo);
                                     }
                                 }
@@ -1007,8 +1003,6 @@ namespace Welririx.Billing
         public Result OnSelectNode()
         {
             Result result                                                       = Result.Success;
-            DBOperativeCollection dbOperativeLeft                               = new DBOperativeCollection();
-            DBOperativeCollection dbOperativeRight                              = new DBOperativeCollection();
             string actionNodeId                                                 = NullDefault.StringDefault;
 
             TreeSelectionState tsTreeState                                      = (TreeSelectionState)GetControlValueContaining(APPROVAL_TREE_ID);
@@ -1557,7 +1551,6 @@ namespace Welririx.Billing
         {
             Result result                                                       = Result.Success;
             
-            int parentId                                                        = NullDefault.IntDefault;
             string[] splitParams                                                = _SelectedNode.NodeId.Split('_');
            
             if (splitParams.Length > 0)
@@ -1593,7 +1586,6 @@ namespace Welririx.Billing
         private Result CheckFailure(long code, string description)
 		{
 			Result result               = Result.Success;
-			string errorMessage         = NullDefault.StringDefault;
 
 			switch (code)
 			{
@@ -2168,7 +2160,6 @@ namespace Welririx.Billing
 		private Result OnSaveApprovalGroupRecord(string currentAction, int parentId, int nodeId)
 		{
 			Result result                                                       = Result.Success;
-			int intNodeId                                                       = NullDefault.IntDefault;
 
             IApprovalGroup approvalGroup                                        = (IApprovalGroup)CompList.GetByID(APPROVAL_GROUP);
 
@@ -2220,7 +2211,6 @@ namespace Welririx.Billing
 		private Result OnSaveApprovalSchemeRecord(string currentAction, int parentId, int nodeId)
 		{
 			Result result                                                       = Result.Success;
-			int intNodeId                                                       = NullDefault.IntDefault;
 				
             IApprovalScheme approvalScheme                                      = (IApprovalScheme)CompList.GetByID(APPROVAL_SCHEME);
 
@@ -2878,7 +2868,6 @@ namespace Welririx.Billing
 			{
 				if (VContext.Session[SessionPopupSource] != null)
 				{
-                    string strSrcValue                                     = (string)VContext.Session[SessionPopupSource];
 					VContext.Session.Remove(SessionPopupSource);
 					
                     string approvalRoleName                                = Convert.ToString(val[0]);

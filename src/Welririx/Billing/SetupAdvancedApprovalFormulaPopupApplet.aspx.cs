@@ -216,8 +216,6 @@ namespace Welririx.Billing
             string owner = (string)GetStateValue(STATEKEY_OWNER);
             string eventName = (string)GetStateValue(STATEKEY_EVENTNAME);
 
-            GridState gStateCalcGrid = (GridState)GetControlValue("CalcGrid");
-
             result = this.CallChildApplet("Welririx.EventMaintenance.CodeEventApplet",
                 new Welririx.UI.Web.Events.EventDelegate(OnRefreshGrid),
                     new object[] { owner, eventName, "component","", methodName});
@@ -255,9 +253,6 @@ namespace Welririx.Billing
         /// </summary>
         public Result OnDeleteFormula()
         {
-            string owner = (string)GetStateValue(STATEKEY_OWNER);
-            string eventName = (string)GetStateValue(STATEKEY_EVENTNAME);
-
             GridState gStateCalcGrid = (GridState)GetControlValue("CalcGrid");
 
             // The grid key holds HandlerKey as text, so it is parsed back to int; with no deleted
@@ -290,7 +285,6 @@ namespace Welririx.Billing
 
             string owner = (string)GetStateValue(STATEKEY_OWNER);
             string evtName = (string)GetStateValue(STATEKEY_EVENTNAME);
-            int selIdent = (int)GetStateValue(STATEKEY_SELECTEDIDENT);
 
             GridState gStateCalcGrid = (GridState)GetControlValue("CalcGrid");
 
