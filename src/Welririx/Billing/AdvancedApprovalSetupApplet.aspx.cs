@@ -1308,8 +1308,7 @@ namespace Welririx.Billing
                         // The Yes/No box is shown and the method returns before any save.
                         if (!ValidateFormulaNames())
                         {
-                            string msg = NullDefault.StringDefault;
-                            msg = LoadLocalString("FormulaNameNotProvided");
+                            string msg = LoadLocalString("FormulaNameNotProvided");
                             result += OpenMessageBox(msg, CmdShowMessageBox.MessageBoxType.YesNo);
                             return result;
                         }
@@ -1984,8 +1983,7 @@ namespace Welririx.Billing
 					if (nodeType == APPROVAL_NODE_TYPE.Setup)
 					{
                         this.SaveStateValue(STATE_CURRENT_PAGE, CURRENT_PAGE.ApprovalGroup);
-                        string parentId                                         = NullDefault.StringDefault;
-						parentId                                                = _SelectedNode.NodeKey;
+                        string parentId                                         = _SelectedNode.NodeKey;
 						result += OpenApprovalPopup("/" + GROUP_PAGE, 650, 415, LoadLocalString(APPROVAL_GROUP), "AddApprovalGroup", parentId);
 					}
 					else
@@ -1999,8 +1997,7 @@ namespace Welririx.Billing
                         {
                             if (result.IsNoDataFound)
                             {
-                                string strNoDataFoundMsg                        = LoadLocalString("NoDataFound");
-                                result                                         += OpenMessageBox(strNoDataFoundMsg);
+                                result                                         += OpenMessageBox(LoadLocalString("NoDataFound"));
                             }
                             else
                             {
@@ -2077,8 +2074,7 @@ namespace Welririx.Billing
                         {
                             if (result.IsNoDataFound)
                             {
-                                string strNoDataFoundMsg                        = LoadLocalString("NoDataFound");
-                                result                                         += OpenMessageBox(strNoDataFoundMsg);
+                                result                                         += OpenMessageBox(LoadLocalString("NoDataFound"));
                             }
                             else
                             {
@@ -2132,8 +2128,7 @@ namespace Welririx.Billing
                         {
                             if (result.IsNoDataFound)
                             {
-                                string strNoDataFoundMsg                        = LoadLocalString("NoDataFound");
-                                result                                         += OpenMessageBox(strNoDataFoundMsg);
+                                result                                         += OpenMessageBox(LoadLocalString("NoDataFound"));
                             }
                             else
                             {
@@ -2584,8 +2579,7 @@ namespace Welririx.Billing
 				{
 					if (result.IsNoDataFound)
 					{
-                        string strNoDataFoundMsg                               = LoadLocalString("NoDataFound");
-                        result                                                += OpenMessageBox(strNoDataFoundMsg);
+                        result                                                += OpenMessageBox(LoadLocalString("NoDataFound"));
 						result                                                += RefreshTree();
 					}
 					else
@@ -2652,9 +2646,8 @@ namespace Welririx.Billing
 
 			if (result.IsSuccess)
 			{
-				int appGrpkey;
-                appGrpkey = Converter.CastToInt(_SelectedNode.NodeKey);
-                result += approvalSchemeCol.Load(x => x.ApprovalGroup.ApprovalGroupKey == appGrpkey, x => x.PriorityOrder.Desc());
+                int approvalGroupKey = Converter.CastToInt(_SelectedNode.NodeKey);
+                result += approvalSchemeCol.Load(x => x.ApprovalGroup.ApprovalGroupKey == approvalGroupKey, x => x.PriorityOrder.Desc());
                 
                 if (result.IsSuccess)
 					{
@@ -2710,11 +2703,10 @@ namespace Welririx.Billing
 
 			if (result.IsSuccess)
 			{
-                int appSchemeKey;
-                appSchemeKey = Converter.CastToInt(_SelectedNode.NodeKey);
+                int approvalSchemeKey = Converter.CastToInt(_SelectedNode.NodeKey);
 
                 // Levels are added in descending approve-up-to order.
-                result += approvalLevelCol.Load(x => x.ApprovalScheme.ApprovalSchemeKey == appSchemeKey,                
+                result += approvalLevelCol.Load(x => x.ApprovalScheme.ApprovalSchemeKey == approvalSchemeKey,                
                                                  x => x.ApproveUptoAmount.Desc());
                 if (result.IsSuccess)
 				{
@@ -3139,9 +3131,7 @@ namespace Welririx.Billing
 			{
 				string where                                                    = "gcStatus <> '" + ApprovalRoleMode.DELETE + "'";
 				System.Data.DataRow[] foundRows                                 = dtApprovalRole.Select(where, "gcApprovalRoleName ASC");
-				System.Data.DataTable sortedDataTable                           = new System.Data.DataTable();
-
-				sortedDataTable													= dtApprovalRole.Clone();
+				System.Data.DataTable sortedDataTable                           = dtApprovalRole.Clone();
 
 				foreach (System.Data.DataRow drRow in foundRows)
 				{

@@ -258,8 +258,7 @@ namespace Welririx.Billing
             // The grid key holds HandlerKey as text, so it is parsed back to int; with no deleted
             // key, or one that is not an int, this throws.
             int intName = int.Parse(Converter.CastToString(gStateCalcGrid.DeletedKeys[0]));
-            IEventHandler ev;
-            ev = (IEventHandler)ServerApplication.NewComponent("Welririx.Core.EventHandler", null, base.CurrentUser);
+            IEventHandler ev = (IEventHandler)ServerApplication.NewComponent("Welririx.Core.EventHandler", null, base.CurrentUser);
             ev.HandlerKey = intName;
             Result result = ev.Load();
             if (result.IsSuccess)
