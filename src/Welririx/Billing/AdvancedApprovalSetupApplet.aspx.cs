@@ -2299,10 +2299,10 @@ namespace Welririx.Billing
             if (approvalLevel != null)
             {
                 result += ValidateDefaultFKReference("ebApprovalOptionFormula", delegate()
-                { return ((IComponent)approvalLevel.ApprovalOptionFormula).Clear(); });
+                { return approvalLevel.ApprovalOptionFormula.Clear(); });
 
                 result += ValidateDefaultFKReference("ebRejectionOptionFormula", delegate()
-                { return ((IComponent)approvalLevel.RejectionOptionFormula).Clear(); });
+                { return approvalLevel.RejectionOptionFormula.Clear(); });
             }
 							
             IApprovalScheme approvalScheme                                      = base.NewComponent<IApprovalScheme>(CurrentUser);
@@ -2836,7 +2836,7 @@ namespace Welririx.Billing
 			}
 			else
 			{
-				result  += new Result(this, 2, ResultSeverity.Error, LoadLocalString("DisplayMessageUnabletoReadResourceFile"));
+				result  += new Result(this, ResultCodesApplet.FAILOperation, ResultSeverity.Error, LoadLocalString("DisplayMessageUnabletoReadResourceFile"));
 			}
 
 			return result;

@@ -85,16 +85,16 @@ namespace Welririx.Billing
         }
 
         /// <summary>
-        /// Saves the access IDs under literal strings that match the STATEKEY_*ACCESS constants,
-        /// then opens the popup with the given title.
+        /// Saves the access IDs under the STATEKEY_*ACCESS keys, then opens the popup with the given
+        /// title.
         /// </summary>
         public Result InitView(string owner, string evtName, string sPopupTitle,
             int nAddAccess, int nUpdAccess, int nDelAccess)
         {
             Result result = Result.Success;
-            SaveStateValue("AddAccess", nAddAccess);
-            SaveStateValue("UpdAccess", nUpdAccess);
-            SaveStateValue("DelAccess", nDelAccess);
+            SaveStateValue(STATEKEY_ADDACCESS, nAddAccess);
+            SaveStateValue(STATEKEY_UPDACCESS, nUpdAccess);
+            SaveStateValue(STATEKEY_DELACCESS, nDelAccess);
             result = InitView(true, owner, evtName, -1, sPopupTitle);
             return result;
         }
