@@ -505,24 +505,24 @@ namespace Welririx.Billing
                         if (destination != null)
                         {
                             string srcValue                                     = Converter.CastToString(destination);
-                            GridState.GridRow gridRowAltered                    = gridState.SelectedRows[0];
-                            if (gridRowAltered != null)
+                            GridState.GridRow selectedRow                       = gridState.SelectedRows[0];
+                            if (selectedRow != null)
                             {
-                                object approvalLevelKey                         = gridRowAltered.Cells["ApprovalLevel.ApprovalLevelKey"].Value;
+                                object approvalLevelKey                         = selectedRow.Cells["ApprovalLevel.ApprovalLevelKey"].Value;
 
                                 // The picked level key goes both onto the component and into the
                                 // hidden value box. The name box only displays it.
                                 if (srcValue.Equals(GetDecoratedName("ebApprovalOptionValueName")))
                                 {
                                     approvalLevel.ApprovalOptionSpecific.ApprovalLevelKey         = Converter.CastToInt(approvalLevelKey);
-                                    result += SetControlValue(GetDecoratedName("ebApprovalOptionValue"), Converter.CastToString(gridRowAltered.Cells["ApprovalLevel.ApprovalLevelKey"].Value));
-                                    result += SetControlValue(GetDecoratedName("ebApprovalOptionValueName"), Converter.CastToString(gridRowAltered.Cells["ApprovalLevel.ApprovalLevelName"].Value));
+                                    result += SetControlValue(GetDecoratedName("ebApprovalOptionValue"), Converter.CastToString(selectedRow.Cells["ApprovalLevel.ApprovalLevelKey"].Value));
+                                    result += SetControlValue(GetDecoratedName("ebApprovalOptionValueName"), Converter.CastToString(selectedRow.Cells["ApprovalLevel.ApprovalLevelName"].Value));
                                 }
                                 else if (srcValue.Equals(GetDecoratedName("ebRejectionOptionValueName")))
                                 {
                                     approvalLevel.RejectionOptionSpecific.ApprovalLevelKey      = Converter.CastToInt(approvalLevelKey);
-                                    result += SetControlValue(GetDecoratedName("ebRejectionOptionValue"), Converter.CastToString(gridRowAltered.Cells["ApprovalLevel.ApprovalLevelKey"].Value));
-                                    result += SetControlValue(GetDecoratedName("ebRejectionOptionValueName"), Converter.CastToString(gridRowAltered.Cells["ApprovalLevel.ApprovalLevelName"].Value));
+                                    result += SetControlValue(GetDecoratedName("ebRejectionOptionValue"), Converter.CastToString(selectedRow.Cells["ApprovalLevel.ApprovalLevelKey"].Value));
+                                    result += SetControlValue(GetDecoratedName("ebRejectionOptionValueName"), Converter.CastToString(selectedRow.Cells["ApprovalLevel.ApprovalLevelName"].Value));
                                 }
                             }
                         }
@@ -2367,7 +2367,7 @@ namespace Welririx.Billing
 			Result result                                                       = Result.Success;
 
             IApprovalLevel approvalLevel                                        = (IApprovalLevel)CompList.GetByID(APPROVAL_LEVEL);
-			System.Data.DataTable dtApprovalRoleEmployees                       = this.GetStateValue(STATE_APPROVAL_ROLES) as System.Data.DataTable;
+			System.Data.DataTable dtApprovalRoles                               = this.GetStateValue(STATE_APPROVAL_ROLES) as System.Data.DataTable;
 			
 			result += ValidateApprovalLevel(currentAction, parentId, approvalLevel);
 
@@ -2375,7 +2375,7 @@ namespace Welririx.Billing
 			{
                 // Must run before Add or Update. It rebuilds ApprovalLevelRoles from the grid
                 // table, and ProcessCollectionsRecursively then saves those rows with the level.
-                result += UpdateApprovalRoleDataTable(currentAction, parentId, nodeId, approvalLevel, ref dtApprovalRoleEmployees);
+                result += UpdateApprovalRoleDataTable(currentAction, parentId, nodeId, approvalLevel, ref dtApprovalRoles);
 			}
 
 			if (result.IsSuccess)
@@ -2389,7 +2389,7 @@ namespace Welririx.Billing
 				}
 				else
 				{
-					result += UpdateApprovalLevel(approvalLevel, dtApprovalRoleEmployees);
+					result += UpdateApprovalLevel(approvalLevel, dtApprovalRoles);
 				}
 			}
 			
@@ -2422,12 +2422,12 @@ namespace Welririx.Billing
 						{
 							foreach (System.Data.DataRow drRow in foundRows)
 							{
-								int levelKey                                    = Converter.CastToInt(drRow["gcApprovalLevelRoleKey"]);
+								int levelRoleKey                                = Converter.CastToInt(drRow["gcApprovalLevelRoleKey"]);
 								string approvalRoleName                         = Converter.CastToString(drRow["gcApprovalRoleName"]);
 
 								result += approvalLevelRole.Load(x => x.ApprovalRole.ApprovalRoleName == approvalRoleName
 																	  && x.ApprovalLevel.ApprovalLevelKey == approvalLevel.ApprovalLevelKey 
-                                                                      && x.ApprovalLevelRoleKey == levelKey);
+                                                                      && x.ApprovalLevelRoleKey == levelRoleKey);
 
 								// Only rows that were read from the database have keys above 1.
 								// New rows carry 1 and are skipped.
@@ -2463,17 +2463,17 @@ namespace Welririx.Billing
         /// rows. On update it keeps only ADD rows, because NONE rows are already stored and DELETE
         /// rows are handled in UpdateApprovalLevel.
         /// </summary>
-        public Result UpdateApprovalRoleDataTable(string currentAction, int parentId, int nodeId, IApprovalLevel approvalLevel, ref System.Data.DataTable dtApprovalRoleEmployees)
+        public Result UpdateApprovalRoleDataTable(string currentAction, int parentId, int nodeId, IApprovalLevel approvalLevel, ref System.Data.DataTable dtApprovalRoles)
 		{
 			Result result                                                       = Result.Success;
 			
-			if (dtApprovalRoleEmployees != null)
+			if (dtApprovalRoles != null)
 			{
 				result += approvalLevel.ApprovalLevelRoles.Clear();
                 
                 if (result.IsSuccess)
 				{
-					foreach (System.Data.DataRow drRow in dtApprovalRoleEmployees.Rows)
+					foreach (System.Data.DataRow drRow in dtApprovalRoles.Rows)
 					{
 						IApprovalLevelRole approvalLevelRole                    = base.NewComponent<IApprovalLevelRole>();
 						if (approvalLevelRole != null)
@@ -2716,10 +2716,10 @@ namespace Welririx.Billing
 					}
 					else
 					{
-                        APPROVAL_NODE groupNodeInfo;
+                        APPROVAL_NODE levelNodeInfo;
 						foreach (IApprovalLevel approvalLevel in approvalLevelCol)
 						{
-							result += AddApprovalLevelNode(approvalLevel, _SelectedNode.NodeId, out groupNodeInfo);
+							result += AddApprovalLevelNode(approvalLevel, _SelectedNode.NodeId, out levelNodeInfo);
 
                             if (!result.IsSuccess)
                             {
@@ -2864,15 +2864,15 @@ namespace Welririx.Billing
 					
                     string approvalRoleName                                = Convert.ToString(val[0]);
                     IApprovalRole approvalRole                             = base.NewComponent<IApprovalRole>();
-                    System.Data.DataTable dtApprovalRoleEmployees          = this.GetStateValue(STATE_APPROVAL_ROLES) as System.Data.DataTable;
+                    System.Data.DataTable dtApprovalRoles                  = this.GetStateValue(STATE_APPROVAL_ROLES) as System.Data.DataTable;
 
-                    if (dtApprovalRoleEmployees != null)
+                    if (dtApprovalRoles != null)
                     {
-						if (dtApprovalRoleEmployees.Rows.Count > 0)
+						if (dtApprovalRoles.Rows.Count > 0)
 						{
 							// Role names are compared without regard to case, so a role is listed
 							// at most once per level.
-							if (dtApprovalRoleEmployees.AsEnumerable()
+							if (dtApprovalRoles.AsEnumerable()
 								.Any(row => !row["gcStatus"].Equals(Converter.CastToString(AdvancedApprovalSetupApplet.ApprovalRoleMode.DELETE))
 									&& String.Compare(row.Field<String>("gcApprovalRoleName").ToUpper(), approvalRoleName.ToUpper()) == 0))
 							{
@@ -2880,7 +2880,7 @@ namespace Welririx.Billing
 							}
 		     			}
 
-						System.Data.DataRow newApprovalRoleEmployeeRow      = dtApprovalRoleEmployees.NewRow();
+						System.Data.DataRow newApprovalRoleRow              = dtApprovalRoles.NewRow();
 
 						approvalRole.Clear();
 						result                                              += approvalRole.Load(x => x.ApprovalRoleName == approvalRoleName);
@@ -2888,20 +2888,20 @@ namespace Welririx.Billing
 						{
 							// The placeholder key 1 marks a row that is not yet saved.
 							// UpdateApprovalLevel skips such rows when deleting.
-							newApprovalRoleEmployeeRow["gcApprovalLevelRoleKey"] = 1;
-							newApprovalRoleEmployeeRow["gcApprovalRoleKey"]	= approvalRole.ApprovalRoleKey;
-							newApprovalRoleEmployeeRow["gcApprovalRoleName"]   = approvalRoleName;
-							newApprovalRoleEmployeeRow["gcStatus"]				= AdvancedApprovalSetupApplet.ApprovalRoleMode.ADD;
-							dtApprovalRoleEmployees.Rows.Add(newApprovalRoleEmployeeRow);
+							newApprovalRoleRow["gcApprovalLevelRoleKey"] = 1;
+							newApprovalRoleRow["gcApprovalRoleKey"]	= approvalRole.ApprovalRoleKey;
+							newApprovalRoleRow["gcApprovalRoleName"]   = approvalRoleName;
+							newApprovalRoleRow["gcStatus"]				= AdvancedApprovalSetupApplet.ApprovalRoleMode.ADD;
+							dtApprovalRoles.Rows.Add(newApprovalRoleRow);
 						}
 					}
 
 					// The table is accepted after each change, so row state can't track edits.
 					// gcStatus is the only record of what to save.
-					dtApprovalRoleEmployees.AcceptChanges();
-					this.SaveStateValue(STATE_APPROVAL_ROLES, dtApprovalRoleEmployees);
+					dtApprovalRoles.AcceptChanges();
+					this.SaveStateValue(STATE_APPROVAL_ROLES, dtApprovalRoles);
 
-					result += BindApprovalRoles(dtApprovalRoleEmployees);
+					result += BindApprovalRoles(dtApprovalRoles);
 				}
 			}
 
@@ -2918,17 +2918,17 @@ namespace Welririx.Billing
 			{
 				if (gridApprovalRole.DeletedKeys.Count > 0)
 				{
-					System.Data.DataTable dtApprovalRoleEmployees               = this.GetStateValue(STATE_APPROVAL_ROLES) as System.Data.DataTable;
+					System.Data.DataTable dtApprovalRoles                       = this.GetStateValue(STATE_APPROVAL_ROLES) as System.Data.DataTable;
 
-				    if (dtApprovalRoleEmployees != null)
+				    if (dtApprovalRoles != null)
                     {
 					    // Only the first deleted key is handled. The key is the internal grid id,
 					    // which is the table's primary key.
-					    System.Data.DataRow approvalRoleEmployeeRow             = dtApprovalRoleEmployees.Rows.Find(gridApprovalRole.DeletedKeys[0]);
+					    System.Data.DataRow approvalRoleRow                     = dtApprovalRoles.Rows.Find(gridApprovalRole.DeletedKeys[0]);
 
 						bool validApprovalRole;
 
-                        result += ValidateApprovalRole(Converter.CastToString(approvalRoleEmployeeRow["gcApprovalRoleName"]), out validApprovalRole);
+                        result += ValidateApprovalRole(Converter.CastToString(approvalRoleRow["gcApprovalRoleName"]), out validApprovalRole);
 
 						if (result.IsSuccess)
 						{
@@ -2936,25 +2936,25 @@ namespace Welririx.Billing
 							{
 								// A row added in this session is removed outright. A row that is
 								// already stored is marked DELETE, so the save can delete it.
-								if (approvalRoleEmployeeRow["gcStatus"].Equals(Converter.CastToString(AdvancedApprovalSetupApplet.ApprovalRoleMode.ADD)))
+								if (approvalRoleRow["gcStatus"].Equals(Converter.CastToString(AdvancedApprovalSetupApplet.ApprovalRoleMode.ADD)))
 								{
-									approvalRoleEmployeeRow.Delete();
+									approvalRoleRow.Delete();
 								}
 								else
 								{
-									approvalRoleEmployeeRow["gcStatus"]			= AdvancedApprovalSetupApplet.ApprovalRoleMode.DELETE;
+									approvalRoleRow["gcStatus"]			= AdvancedApprovalSetupApplet.ApprovalRoleMode.DELETE;
 								}
 								if (result.IsSuccess)
 								{
-									dtApprovalRoleEmployees.AcceptChanges();
-									this.SaveStateValue(STATE_APPROVAL_ROLES, dtApprovalRoleEmployees);
+									dtApprovalRoles.AcceptChanges();
+									this.SaveStateValue(STATE_APPROVAL_ROLES, dtApprovalRoles);
 
-									result += BindApprovalRoles(dtApprovalRoleEmployees);
+									result += BindApprovalRoles(dtApprovalRoles);
 								}
 							}
 							else
 							{
-								result += BindApprovalRoles(dtApprovalRoleEmployees);
+								result += BindApprovalRoles(dtApprovalRoles);
 								result += DisplayMessage("InvalidApprovalRoleToDelete");
 							}
 						}
@@ -3011,9 +3011,9 @@ namespace Welririx.Billing
         private Result LoadApprovalRoleGrid()
         {
 			Result result                                                       = Result.Success;
-			System.Data.DataTable dtApprovalRoleEmployees                       = new System.Data.DataTable();
+			System.Data.DataTable dtApprovalRoles                               = new System.Data.DataTable();
 
-            result                                                              += CreateApprovalRoleDataTable(dtApprovalRoleEmployees);
+            result                                                              += CreateApprovalRoleDataTable(dtApprovalRoles);
 		
             IApprovalLevel approvalLevel                                        = CompList.GetByID(APPROVAL_LEVEL) as IApprovalLevel; 
 
@@ -3021,7 +3021,7 @@ namespace Welririx.Billing
             {
                 if (result.IsSuccess)
                 {
-                    result                                                     += LoadApprovalRoleDataTable(dtApprovalRoleEmployees, approvalLevel);
+                    result                                                     += LoadApprovalRoleDataTable(dtApprovalRoles, approvalLevel);
                 }
         
                 if (result.IsSuccess)
@@ -3030,13 +3030,13 @@ namespace Welririx.Billing
 
                     if (approvalRoleGrid != null)
 					{
-						result += approvalRoleGrid.AddData(dtApprovalRoleEmployees);
+						result += approvalRoleGrid.AddData(dtApprovalRoles);
 					}
                 }
 
                 if (result.IsSuccess)
                 {
-                    this.SaveStateValue(STATE_APPROVAL_ROLES, dtApprovalRoleEmployees);
+                    this.SaveStateValue(STATE_APPROVAL_ROLES, dtApprovalRoles);
                 }
             }
             else

@@ -17,8 +17,8 @@ namespace Welririx.Billing
     {
         private const string STATEKEY_APPROVALGROUP = "ApprovalGroup";
         private const string STATEKEY_APPROVALSCHEME = "ApprovalScheme";
-        private const string STATEKEY_APPROVALGROUPNAME = "ebApprovalGroupName";
-        private const string STATEKEY_SCHEMENAME = "ebSchemeName";
+        private const string CONTROL_APPROVALGROUPNAME = "ebApprovalGroupName";
+        private const string CONTROL_SCHEMENAME = "ebSchemeName";
 
         protected override Result SetDefaultValues()
         {
@@ -83,11 +83,11 @@ namespace Welririx.Billing
                 string approvalGroup = this.GetStateValue(STATEKEY_APPROVALGROUP) as string;
                 string approvalScheme = this.GetStateValue(STATEKEY_APPROVALSCHEME) as string;
 
-                string strApprovalGroupControl = base.GetDecoratedName(STATEKEY_APPROVALGROUPNAME);
+                string strApprovalGroupControl = base.GetDecoratedName(CONTROL_APPROVALGROUPNAME);
                 if (strApprovalGroupControl != null)
                     approvalGroup = base.GetControlValue(strApprovalGroupControl) as string;
 
-                string strSchemeNameControl = base.GetDecoratedName(STATEKEY_SCHEMENAME);
+                string strSchemeNameControl = base.GetDecoratedName(CONTROL_SCHEMENAME);
                 if (strSchemeNameControl != null)
                     approvalScheme = base.GetControlValue(strSchemeNameControl) as string;
 
@@ -159,7 +159,7 @@ namespace Welririx.Billing
         public Result OpenApprovalSchemePopup()
         {
             // The scheme box is passed to the child popup as the starting search text.
-            string strScheme = this.GetControlValueContaining("ebSchemeName").ToString();
+            string strScheme = this.GetControlValueContaining(CONTROL_SCHEMENAME).ToString();
 
             return base.CallChildApplet("Welririx.Billing.ApprovalSchemePopupApplet",
                 new EventDelegate(SchemePopupClosed),
@@ -178,7 +178,7 @@ namespace Welririx.Billing
                 string selectedScheme = ((GridState)info[0]).SelectedRows[0].Cells["ApprovalScheme.SchemeName"].Value.ToString();
                 try
                 {
-                    string schemeName = base.GetDecoratedName(STATEKEY_SCHEMENAME);
+                    string schemeName = base.GetDecoratedName(CONTROL_SCHEMENAME);
                     result += this.SetControlValue(schemeName, selectedScheme);
                 }
                 catch (Exception ex)

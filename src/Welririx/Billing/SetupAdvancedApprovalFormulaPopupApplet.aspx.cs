@@ -257,9 +257,9 @@ namespace Welririx.Billing
 
             // The grid key holds HandlerKey as text, so it is parsed back to int; with no deleted
             // key, or one that is not an int, this throws.
-            int intName = int.Parse(Converter.CastToString(gStateCalcGrid.DeletedKeys[0]));
+            int handlerKey = int.Parse(Converter.CastToString(gStateCalcGrid.DeletedKeys[0]));
             IEventHandler ev = (IEventHandler)ServerApplication.NewComponent("Welririx.Core.EventHandler", null, base.CurrentUser);
-            ev.HandlerKey = intName;
+            ev.HandlerKey = handlerKey;
             Result result = ev.Load();
             if (result.IsSuccess)
             {
